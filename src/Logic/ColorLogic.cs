@@ -1,6 +1,6 @@
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Core;
-using AltShift_VSTO.Globals;
+using static AltShift_VSTO.Globals;
 using System.Runtime.InteropServices;
 
 namespace WelbeLix.VSTO.Logic

@@ -4,7 +4,7 @@ using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Core;
 using System.Runtime.InteropServices;
 using WelbeLix.VSTO.Core;
-using ZalvaVan;
+using AltShift_VSTO;
 
 namespace WelbeLix.VSTO.Logic
 {

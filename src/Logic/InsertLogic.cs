@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
-using ZalvaVan;
+using AltShift_VSTO;
 using WelbeLix.VSTO.Core;
 
 namespace WelbeLix.VSTO.Logic

@@ -10,7 +10,7 @@ namespace WelbeLix.VSTO.Logic
     /// </summary>
     public static class ShapeIterator
     {
-        public static List<Shape> IterateLeafShapes(ShapeRange shapeRange)
+        public static List<Shape> IterateLeafShapes(this ShapeRange shapeRange)
         {
             var result = new List<Shape>();
             // A null range yields an empty list.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using WelbeLix.VSTO.Models;
-using ZalvaVan;
+using AltShift_VSTO;
 
 namespace WelbeLix.VSTO.Logic
 {

@@ -570,6 +570,13 @@ namespace WelbeLix.VSTO.UI
             return FormatLogic.GetWordWrap();
         }
 
+        public void Ribbon_Load(IRibbonUI ribbonUI)
+        {
+            this.ribbon = ribbonUI;
+            AppState.Instance.StateChanged += OnUIUpdateRequested;
+            Globals.ThisAddIn.Application.WindowSelectionChange += new EApplication_WindowSelectionChangeEventHandler(OnSelectionChanged);
+        }
+
         private void OnSelectionChanged(Selection sel)
         {
             // Only the word-wrap checkbox is invalidated, so a selection change refreshes that one

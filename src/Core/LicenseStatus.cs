@@ -1,0 +1,14 @@
+namespace WelbeLix.VSTO.Core
+{
+    public enum LicenseStatus
+    {
+        NotActivated,
+        Trial,
+        TrialExpired,
+        Active,
+        Cancelled,
+        GracePeriod,
+        OfflineLimit,
+        Expired
+    }
+}

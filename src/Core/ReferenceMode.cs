@@ -1,0 +1,8 @@
+namespace WelbeLix.VSTO.Core
+{
+    public enum ReferenceMode
+    {
+        FirstSelected,
+        LastSelected
+    }
+}

@@ -1,0 +1,473 @@
+// Stand-in for PowerPoint's object model (Microsoft.Office.Interop.PowerPoint), NOT the real
+// interop assembly. It declares only the types and members this add-in calls, as plain classes
+// whose properties keep their values and whose collections hold their items. A host program
+// makes `new Application()` (one presentation, one 960 x 540 slide, one window) and adds shapes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Office.Core;
+
+namespace Microsoft.Office.Interop.PowerPoint
+{
+    public enum PpSelectionType { ppSelectionNone = 0, ppSelectionSlides = 1, ppSelectionShapes = 2, ppSelectionText = 3 }
+
+    public enum PpPasteDataType { ppPasteText = 2 }
+
+    public delegate void EApplication_WindowSelectionChangeEventHandler(Selection Sel);
+    public delegate void EApplication_WindowActivateEventHandler(Presentation Pres, DocumentWindow Wn);
+
+    public class Application
+    {
+        public Application()
+        {
+            ActivePresentation = new Presentation(this);
+            ActiveWindow = new DocumentWindow(this, ActivePresentation.Slides[1]);
+            Windows = new DocumentWindows();
+        }
+
+        public Presentation ActivePresentation { get; }
+        public DocumentWindow ActiveWindow { get; }
+        public DocumentWindows Windows { get; }
+
+        public event EApplication_WindowSelectionChangeEventHandler WindowSelectionChange;
+        public event EApplication_WindowActivateEventHandler WindowActivate;
+
+        public void StartNewUndoEntry() { }
+        public void Quit() { }
+
+        internal void RaiseWindowSelectionChange(Selection sel) => WindowSelectionChange?.Invoke(sel);
+        /// <summary>Host side: tells the add-in that the window was activated.</summary>
+        public void RaiseWindowActivate() => WindowActivate?.Invoke(ActivePresentation, ActiveWindow);
+    }
+
+    public class DocumentWindows { public int Count => 1; }
+
+    public class DocumentWindow
+    {
+        private readonly Application app;
+        internal readonly List<Shape> selected = new List<Shape>();
+
+        internal DocumentWindow(Application app, Slide slide)
+        {
+            this.app = app;
+            View = new View { Slide = slide };
+            Selection = new Selection(this);
+        }
+
+        public View View { get; }
+        public Selection Selection { get; }
+
+        internal void Select(Shape shape, bool replace)
+        {
+            if (replace)
+            {
+                if (selected.Count == 1 && selected[0] == shape) return;
+                selected.Clear();
+            }
+            else if (selected.Contains(shape)) return;
+            selected.Add(shape);
+            app.RaiseWindowSelectionChange(Selection);
+        }
+
+        internal void Unselect(Shape shape)
+        {
+            if (selected.Remove(shape)) app.RaiseWindowSelectionChange(Selection);
+        }
+
+        internal void UnselectAll()
+        {
+            if (selected.Count == 0) return;
+            selected.Clear();
+            app.RaiseWindowSelectionChange(Selection);
+        }
+    }
+
+    public class View { public Slide Slide { get; set; } }
+
+    public class Selection
+    {
+        private readonly DocumentWindow window;
+        internal Selection(DocumentWindow window) { this.window = window; }
+
+        public PpSelectionType Type => window.selected.Count > 0 ? PpSelectionType.ppSelectionShapes : PpSelectionType.ppSelectionNone;
+        /// <summary>The selected shapes in selection order, as a snapshot.</summary>
+        public ShapeRange ShapeRange => new ShapeRange(window.selected);
+        public void Unselect() => window.UnselectAll();
+
+        // Text and slide selections are not made by this stand-in.
+        public TextRange TextRange => null;
+        public TextRange2 TextRange2 => null;
+        public SlideRange SlideRange { get; } = new SlideRange();
+    }
+
+    public class Presentation
+    {
+        internal Presentation(Application app)
+        {
+            Application = app;
+            Slides = new Slides(new Slide(this));
+        }
+
+        public Application Application { get; }
+        public Slides Slides { get; }
+        public PageSetup PageSetup { get; } = new PageSetup();
+        public Master SlideMaster { get; } = new Master();
+    }
+
+    public class PageSetup
+    {
+        public float SlideWidth { get; set; } = 960;
+        public float SlideHeight { get; set; } = 540;
+    }
+
+    public class Master { public OfficeTheme Theme { get; } = new OfficeTheme(); }
+
+    public class Slides : IEnumerable
+    {
+        private readonly List<Slide> items = new List<Slide>();
+        internal Slides(Slide first) { items.Add(first); }
+        public int Count => items.Count;
+        public Slide this[int index] => items[index - 1];
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
+        internal int IndexOf(Slide slide) => items.IndexOf(slide);
+    }
+
+    public class SlideRange : IEnumerable
+    {
+        public int Count => 0;
+        public IEnumerator GetEnumerator() => Enumerable.Empty<Slide>().GetEnumerator();
+    }
+
+    public class Slide
+    {
+        internal readonly Presentation presentation;
+        internal int nextId = 2;
+
+        internal Slide(Presentation presentation)
+        {
+            this.presentation = presentation;
+            Shapes = new Shapes(this);
+        }
+
+        public Shapes Shapes { get; }
+        public Application Application => presentation.Application;
+        public int SlideNumber => presentation.Slides.IndexOf(this) + 1;
+    }
+
+    public class Shapes : IEnumerable
+    {
+        private readonly Slide slide;
+        internal readonly List<Shape> items = new List<Shape>();
+        internal Shapes(Slide slide) { this.slide = slide; }
+
+        public int Count => items.Count;
+        public Shape this[int index] => items[index - 1];
+        public IEnumerator GetEnumerator() => items.ToList().GetEnumerator();
+
+        public Shape AddShape(MsoAutoShapeType Type, float Left, float Top, float Width, float Height) =>
+            Add(new Shape(slide, MsoShapeType.msoAutoShape, Type.ToString().Substring("msoShape".Length), Left, Top, Width, Height));
+
+        public Shape AddLine(float BeginX, float BeginY, float EndX, float EndY)
+        {
+            var line = new Shape(slide, MsoShapeType.msoLine, "Straight Connector",
+                Math.Min(BeginX, EndX), Math.Min(BeginY, EndY), Math.Abs(EndX - BeginX), Math.Abs(EndY - BeginY));
+            line.Fill.Visible = MsoTriState.msoFalse;
+            return Add(line);
+        }
+
+        private Shape Add(Shape shape)
+        {
+            items.Add(shape);
+            return shape;
+        }
+
+        /// <summary>
+        /// Shapes by name (string), by 1-based index (int), or an array of those; with no
+        /// argument, every shape on the slide.
+        /// </summary>
+        public ShapeRange Range(object Index = null)
+        {
+            if (Index == null) return new ShapeRange(items);
+            var keys = Index is Array array ? array.Cast<object>() : new[] { Index };
+            return new ShapeRange(keys.Select(k => k is string name
+                ? items.FirstOrDefault(s => s.Name == name) ?? throw new ArgumentException("No shape named " + name)
+                : items[Convert.ToInt32(k) - 1]));
+        }
+    }
+
+    public class ShapeRange : IEnumerable
+    {
+        private readonly List<Shape> items;
+        internal ShapeRange(IEnumerable<Shape> shapes) { items = shapes.ToList(); }
+
+        public int Count => items.Count;
+        public Shape this[int index] => items[index - 1];
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
+
+        public void Select(MsoTriState Replace = MsoTriState.msoTrue)
+        {
+            for (int i = 0; i < items.Count; i++)
+                items[i].Select(i == 0 ? Replace : MsoTriState.msoFalse);
+        }
+
+        /// <summary>
+        /// Makes a group of these top-level shapes of one slide. The group takes the members' place
+        /// on the slide (at the topmost member's z-position) and in the selection.
+        /// </summary>
+        public Shape Group()
+        {
+            var slideItems = items[0].slide.Shapes.items;
+            var members = items.Distinct().OrderBy(s => slideItems.IndexOf(s)).ToList();
+            if (members.Count < 2 || members.Any(s => s.group != null || !slideItems.Contains(s)))
+                throw new InvalidOperationException("Group needs two or more shapes on the slide.");
+
+            var group = new Shape(members[0].slide, MsoShapeType.msoGroup, "Group", 0, 0, 0, 0);
+            group.HasTextFrame = MsoTriState.msoFalse;
+            int position = slideItems.IndexOf(members[members.Count - 1]) - (members.Count - 1);
+            var window = group.slide.Application.ActiveWindow;
+            bool wasSelected = members.Any(s => window.selected.Contains(s));
+            foreach (var m in members)
+            {
+                slideItems.Remove(m);
+                window.selected.Remove(m);
+                m.group = group;
+                group.GroupItems.items.Add(m);
+            }
+            slideItems.Insert(position, group);
+            if (wasSelected) window.Select(group, false);
+            return group;
+        }
+    }
+
+    public class GroupShapes : IEnumerable
+    {
+        internal readonly List<Shape> items = new List<Shape>();
+        public int Count => items.Count;
+        public Shape this[int index] => items[index - 1];
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
+    }
+
+    public class Shape
+    {
+        internal readonly Slide slide;
+        internal Shape group;
+        private float left, top, width, height, rotation;
+
+        internal Shape(Slide slide, MsoShapeType type, string baseName, float left, float top, float width, float height)
+        {
+            this.slide = slide;
+            Type = type;
+            Id = slide.nextId++;
+            Name = baseName + " " + (Id - 1);
+            this.left = left; this.top = top; this.width = width; this.height = height;
+            HasTextFrame = type == MsoShapeType.msoAutoShape ? MsoTriState.msoTrue : MsoTriState.msoFalse;
+            TextFrame = new TextFrame();
+            TextFrame2 = new TextFrame2(TextFrame);
+            if (type == MsoShapeType.msoGroup) GroupItems = new GroupShapes();
+        }
+
+        public int Id { get; }
+        public string Name { get; set; }
+        public MsoShapeType Type { get; }
+        public Application Application => slide.Application;
+
+        // A group's frame is the union of its members' frames; moving or resizing the group moves
+        // or scales its members.
+        public float Left
+        {
+            get => GroupItems == null ? left : GroupItems.items.Min(s => s.Left);
+            set { if (GroupItems == null) left = value; else { float d = value - Left; foreach (var s in GroupItems.items) s.Left += d; } }
+        }
+
+        public float Top
+        {
+            get => GroupItems == null ? top : GroupItems.items.Min(s => s.Top);
+            set { if (GroupItems == null) top = value; else { float d = value - Top; foreach (var s in GroupItems.items) s.Top += d; } }
+        }
+
+        public float Width
+        {
+            get => GroupItems == null ? width : GroupItems.items.Max(s => s.Left + s.Width) - Left;
+            set
+            {
+                if (GroupItems == null) { width = value; return; }
+                float l = Left, w = Width;
+                if (w == 0) return;
+                foreach (var s in GroupItems.items) { s.Left = l + (s.Left - l) * value / w; s.Width = s.Width * value / w; }
+            }
+        }
+
+        public float Height
+        {
+            get => GroupItems == null ? height : GroupItems.items.Max(s => s.Top + s.Height) - Top;
+            set
+            {
+                if (GroupItems == null) { height = value; return; }
+                float t = Top, h = Height;
+                if (h == 0) return;
+                foreach (var s in GroupItems.items) { s.Top = t + (s.Top - t) * value / h; s.Height = s.Height * value / h; }
+            }
+        }
+
+        /// <summary>Degrees clockwise, kept in [0, 360) as PowerPoint does.</summary>
+        public float Rotation
+        {
+            get => rotation;
+            set { rotation = value % 360f; if (rotation < 0) rotation += 360f; }
+        }
+
+        public MsoTriState LockAspectRatio { get; set; } = MsoTriState.msoFalse;
+        public MsoTriState HasTextFrame { get; internal set; }
+        public TextFrame TextFrame { get; }
+        public TextFrame2 TextFrame2 { get; }
+        public MsoTriState HasTable => MsoTriState.msoFalse;
+        public Table Table => null;
+        public FillFormat Fill { get; } = new FillFormat();
+        public LineFormat Line { get; } = new LineFormat();
+        public Adjustments Adjustments { get; } = new Adjustments();
+        public GroupShapes GroupItems { get; }
+
+        /// <summary>1-based place in the slide's (or the group's) z-order.</summary>
+        public int ZOrderPosition => (group != null ? group.GroupItems.items : slide.Shapes.items).IndexOf(this) + 1;
+
+        public void Select(MsoTriState Replace = MsoTriState.msoTrue) =>
+            slide.Application.ActiveWindow.Select(this, Replace == MsoTriState.msoTrue);
+
+        public void Delete()
+        {
+            (group != null ? group.GroupItems.items : slide.Shapes.items).Remove(this);
+            slide.Application.ActiveWindow.Unselect(this);
+        }
+
+        /// <summary>Puts the members back on the slide in the group's place and returns them.</summary>
+        public ShapeRange Ungroup()
+        {
+            if (GroupItems == null || group != null) throw new InvalidOperationException("Not a top-level group.");
+            var slideItems = slide.Shapes.items;
+            var window = slide.Application.ActiveWindow;
+            int position = slideItems.IndexOf(this);
+            bool wasSelected = window.selected.Remove(this);
+            slideItems.RemoveAt(position);
+            slideItems.InsertRange(position, GroupItems.items);
+            foreach (var m in GroupItems.items)
+            {
+                m.group = null;
+                if (wasSelected) window.selected.Add(m);
+            }
+            if (wasSelected) slide.Application.RaiseWindowSelectionChange(window.Selection);
+            return new ShapeRange(GroupItems.items);
+        }
+    }
+
+    public class Adjustments
+    {
+        private readonly Dictionary<int, float> values = new Dictionary<int, float>();
+        public float this[int index]
+        {
+            get => values.TryGetValue(index, out var v) ? v : 0f;
+            set => values[index] = value;
+        }
+    }
+
+    public class ColorFormat
+    {
+        private int rgb;
+        private MsoThemeColorIndex themeColor = MsoThemeColorIndex.msoNotThemeColor;
+
+        public int RGB { get => rgb; set { rgb = value; themeColor = MsoThemeColorIndex.msoNotThemeColor; } }
+        public MsoThemeColorIndex ObjectThemeColor { get => themeColor; set => themeColor = value; }
+        public MsoColorType Type => themeColor == MsoThemeColorIndex.msoNotThemeColor ? MsoColorType.msoColorTypeRGB : MsoColorType.msoColorTypeScheme;
+        public float Brightness { get; set; }
+    }
+
+    public class FillFormat
+    {
+        public MsoTriState Visible { get; set; } = MsoTriState.msoTrue;
+        public ColorFormat ForeColor { get; } = new ColorFormat();
+    }
+
+    public class LineFormat
+    {
+        public MsoTriState Visible { get; set; } = MsoTriState.msoTrue;
+        public ColorFormat ForeColor { get; } = new ColorFormat();
+        public float Weight { get; set; } = 0.75f;
+        public MsoLineDashStyle DashStyle { get; set; } = MsoLineDashStyle.msoLineSolid;
+    }
+
+    public class TextFrame
+    {
+        public TextRange TextRange { get; } = new TextRange();
+        public MsoTriState HasText => string.IsNullOrEmpty(TextRange.Text) ? MsoTriState.msoFalse : MsoTriState.msoTrue;
+        public MsoTriState WordWrap { get; set; } = MsoTriState.msoTrue;
+        public float MarginLeft { get; set; } = 7.2f;
+        public float MarginRight { get; set; } = 7.2f;
+        public float MarginTop { get; set; } = 3.6f;
+        public float MarginBottom { get; set; } = 3.6f;
+    }
+
+    public class TextRange
+    {
+        private readonly TextRange owner;
+        private string text = "";
+        internal TextRange(TextRange owner = null, int start = 1, int length = 0) { this.owner = owner; Start = start; Length = length; }
+
+        /// <summary>The whole text, or for a range found in it, its part of the owner's text.</summary>
+        public string Text
+        {
+            get => owner == null ? text : owner.text.Substring(Start - 1, Length);
+            set
+            {
+                value = value ?? "";
+                if (owner == null) { text = value; return; }
+                owner.text = owner.text.Substring(0, Start - 1) + value + owner.text.Substring(Start - 1 + Length);
+                Length = value.Length;
+            }
+        }
+
+        public Font Font { get; } = new Font();
+        public int Start { get; }
+        public int Length { get; private set; }
+
+        /// <summary>The first match after character position After (0 = from the start), or null.</summary>
+        public TextRange Find(string FindWhat, int After = 0, MsoTriState MatchCase = MsoTriState.msoFalse, MsoTriState WholeWords = MsoTriState.msoFalse)
+        {
+            var comparison = MatchCase == MsoTriState.msoTrue ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+            int at = string.IsNullOrEmpty(FindWhat) || After > text.Length ? -1 : text.IndexOf(FindWhat, After, comparison);
+            return at < 0 ? null : new TextRange(this, at + 1, FindWhat.Length);
+        }
+
+        /// <summary>Replaces the first match after After and returns the new text's range, or null.</summary>
+        public TextRange Replace(string FindWhat, string ReplaceWhat, int After = 0, MsoTriState MatchCase = MsoTriState.msoFalse, MsoTriState WholeWords = MsoTriState.msoFalse)
+        {
+            var found = Find(FindWhat, After, MatchCase, WholeWords);
+            if (found != null) found.Text = ReplaceWhat;
+            return found;
+        }
+
+        public TextRange PasteSpecial(PpPasteDataType DataType, MsoTriState DisplayAsIcon, string IconFileName, int IconIndex, string IconLabel, MsoTriState Link) => this;
+    }
+
+    public class Font
+    {
+        public string Name { get; set; }
+        public string NameFarEast { get; set; }
+        public string NameAscii { get; set; }
+        public string NameComplexScript { get; set; }
+        public string NameOther { get; set; }
+        public float Size { get; set; } = 18;
+        public ColorFormat Color { get; } = new ColorFormat();
+    }
+
+    // HasTable is always msoFalse here, so tables are never reached.
+    public class Table
+    {
+        public Rows Rows { get; } = new Rows();
+        public Columns Columns { get; } = new Columns();
+        public Cell Cell(int Row, int Column) => throw new ArgumentOutOfRangeException(nameof(Row));
+    }
+
+    public class Rows { public int Count => 0; }
+    public class Columns { public int Count => 0; }
+    public class Cell { public Shape Shape => null; }
+}
