@@ -37,8 +37,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         public void Quit() { }
 
         internal void RaiseWindowSelectionChange(Selection sel) => WindowSelectionChange?.Invoke(sel);
-        /// <summary>Host side: tells the add-in that the window was activated.</summary>
-        public void RaiseWindowActivate() => WindowActivate?.Invoke(ActivePresentation, ActiveWindow);
     }
 
     public class DocumentWindows { public int Count => 1; }

@@ -28,8 +28,6 @@ namespace Microsoft.Office.Tools
     {
         private readonly System.Collections.Generic.List<CustomTaskPane> panes = new System.Collections.Generic.List<CustomTaskPane>();
 
-        public int Count => panes.Count;
-
         public CustomTaskPane Add(UserControl control, string title)
         {
             var pane = new CustomTaskPane(control, title);
