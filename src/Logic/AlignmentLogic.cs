@@ -137,7 +137,7 @@ namespace WelbeLix.VSTO.Logic
             for (int i = 1; i <= shapes.Count; i++)
             {
                 Shape shape = shapes[i];
-                if (IsSameShape(shape, basisShape)) continue;
+                if (ResizeLogic.IsSameShape(shape, basisShape)) continue;
                 move(shape, basis);
             }
         }
@@ -196,14 +196,6 @@ namespace WelbeLix.VSTO.Logic
             for (int i = 0; i < n; i++)
                 result[i] = first + step * i;
             return result;
-        }
-
-        private static bool IsSameShape(Shape a, Shape b)
-        {
-            // ResizeLogic と同じく Id で比較し、読めなければ参照の同一性で判定する
-            if (ReferenceEquals(a, b)) return true;
-            try { return a.Id == b.Id; }
-            catch { return false; }
         }
     }
 }

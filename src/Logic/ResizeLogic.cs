@@ -647,7 +647,7 @@ namespace WelbeLix.VSTO.Logic
         // 共通ヘルパーメソッド
         // ==========================================
 
-        private static bool IsSameShape(Shape a, Shape b)
+        internal static bool IsSameShape(Shape a, Shape b)
         {
             // Shape Ids are compared because two interop wrappers for the same shape need not be
             // the same object; if Id cannot be read, the comparison falls back to reference
