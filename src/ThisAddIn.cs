@@ -25,6 +25,8 @@ namespace AltShift_VSTO
         private static extern IntPtr CallNextHookEx(IntPtr hhk, int nCode, IntPtr wParam, IntPtr lParam);
         [DllImport("kernel32.dll")]
         private static extern uint GetCurrentThreadId();
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetForegroundWindow();
 
         /// <summary>サイドバーのタスクペイン（最初に表示するときに作る）</summary>
         private CustomTaskPane sideBarPane;
@@ -73,7 +75,8 @@ namespace AltShift_VSTO
             sideBarPane = CustomTaskPanes.Add(new SideBarContainer(), "サイドバー");
             sideBarPane.DockPosition = MsoCTPDockPosition.msoCTPDockPositionRight;
             sideBarPane.Width = SideBarWidth;
-            sideBarPane.VisibleChanged += (s, e) => { if (sideBarPane.Visible) ReloadColors(); };
+            // Closing the pane with its own X also lifts the ribbon's toggle.
+            sideBarPane.VisibleChanged += (s, e) => { if (sideBarPane.Visible) ReloadColors(); AppState.Instance.TriggerUIUpdate(); };
         }
 
         /// <summary>表示中のサイドバーの色を、アクティブなテーマに合わせて読み直す</summary>
@@ -103,8 +106,9 @@ namespace AltShift_VSTO
 
         private IntPtr OnKeyboard(int nCode, IntPtr wParam, IntPtr lParam)
         {
-            // lParam's bit 31 is 0 while the key goes down.
-            if (nCode >= 0 && ((long)lParam & 0x80000000L) == 0)
+            // lParam's bit 31 is 0 while the key goes down. Keys typed in the add-in's own
+            // windows, such as the settings window capturing a shortcut, are passed on.
+            if (nCode >= 0 && ((long)lParam & 0x80000000L) == 0 && GetForegroundWindow() == (IntPtr)Application.HWND)
             {
                 Keys modifiers = Control.ModifierKeys;
                 if (KeyboardShortcutManager.Instance.ProcessKey((Keys)(int)wParam,

@@ -29,6 +29,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Presentation ActivePresentation { get; }
         public DocumentWindow ActiveWindow { get; }
         public DocumentWindows Windows { get; }
+        /// <summary>The main window's handle; this stand-in has no window.</summary>
+        public int HWND => 0;
 
         public event EApplication_WindowSelectionChangeEventHandler WindowSelectionChange;
         public event EApplication_WindowActivateEventHandler WindowActivate;

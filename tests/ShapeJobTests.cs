@@ -142,6 +142,17 @@ public class ShapeJobTests
     }
 
     [Fact]
+    public void HorizontallyGroupGroupsEachRowEvenWhenACopyKeepsItsName()
+    {
+        var session = new Session("*A 100 100 50 50", "*B 200 100 50 50", "*A 100 300 50 50", "*C 200.5 300 50 50", "*D 300 400 50 50");
+        session.Use("HorizontallyGroup");
+        var groups = session.Shapes.Where(s => s.Type == MsoShapeType.msoGroup).ToList();
+        Assert.Equal(new[] { "A B", "A C" }, groups.Select(g => string.Join(" ", g.GroupItems.Cast<Shape>().Select(s => s.Name))));
+        Assert.Equal(string.Join(" ", groups.Select(g => g.Name)), session.Selected);
+        Assert.Equal("D", session.Shapes.Last().Name);
+    }
+
+    [Fact]
     public void WordWrapCheckBoxShowsTheFirstSelectedShape()
     {
         var session = new Session("*A 100 100 50 50", "*B 200 100 50 50");

@@ -88,8 +88,8 @@ namespace WelbeLix.VSTO.Core
         public string LatestVersionString => UpdateChecker.Instance.LatestVersion?.ToString(3) ?? "";
 
         /// <summary>
-        /// Settings are read once, here. Later changes to ReferenceObject_FirstSelected do not
-        /// update CurrentReferenceMode.
+        /// Settings are read once, here. The settings window sets CurrentReferenceMode itself when
+        /// it saves ReferenceObject_FirstSelected.
         /// </summary>
         private AppState()
         {

@@ -18,7 +18,8 @@ namespace WelbeLix.VSTO.Core
         public static Version CurrentVersion => System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
         public Version LatestVersion { get; private set; }
         public string  DownloadUrl   { get; private set; }
-        public bool    HasUpdate     => LatestVersion != null && LatestVersion > CurrentVersion;
+        public bool    HasUpdate     => LatestVersion != null && LatestVersion > CurrentVersion
+                                         && LatestVersion.ToString() != SettingsManager.Instance.SkippedVersion;
 
         public async Task CheckAsync()
         {

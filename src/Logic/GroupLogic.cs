@@ -334,9 +334,9 @@ namespace WelbeLix.VSTO.Logic
                 }
                 catch { }
 
-                // Shapes are tracked by Name, so two shapes sharing a name are treated as one and
-                // the second is never grouped.
-                var processedShapeNames = new HashSet<string>();
+                // Shapes are tracked by Id, as ResizeLogic.IsSameShape does, since a copied shape
+                // keeps its name.
+                var processedShapeIds = new HashSet<int>();
                 var groupedShapes = new List<Shape>();
 
                 // 按目标属性值分组
@@ -344,8 +344,7 @@ namespace WelbeLix.VSTO.Logic
                 {
                     try
                     {
-                        string targetName = targetShp.Name;
-                        if (processedShapeNames.Contains(targetName)) continue;
+                        if (processedShapeIds.Contains(targetShp.Id)) continue;
 
                         float targetValue;
                         try
@@ -366,7 +365,7 @@ namespace WelbeLix.VSTO.Logic
                                 // Matching is against the seed value, not a chain. For example,
                                 // with tops 10.0, 10.8 and 11.5 and seed 10.0, only 10.0 and 10.8
                                 // are grouped; 11.5 then seeds a group of its own.
-                                if (!processedShapeNames.Contains(shp.Name) &&
+                                if (!processedShapeIds.Contains(shp.Id) &&
                                     valueMatcher(shp, targetValue))
                                 {
                                     toGroup.Add(shp);
@@ -398,7 +397,7 @@ namespace WelbeLix.VSTO.Logic
                                     // A shape is marked processed only after it has been selected,
                                     // so a shape that fails to select can still join a later
                                     // group.
-                                    processedShapeNames.Add(shp.Name);
+                                    processedShapeIds.Add(shp.Id);
                                 }
                                 catch
                                 {

@@ -765,6 +765,8 @@ namespace WelbeLix.VSTO.UI
         {
             var window = new Forms.UpdateWindow();
             window.ShowDialog();
+            // A skipped version hides the button at once.
+            ribbon?.Invalidate();
         }
 
         /// <summary>

@@ -949,6 +949,7 @@ namespace WelbeLix.VSTO.UI.Forms
 
                 SaveShortcutsPage();
                 SettingsManager.Save();
+                AppState.Instance.CurrentReferenceMode = settings.ReferenceObject_FirstSelected ? ReferenceMode.FirstSelected : ReferenceMode.LastSelected;
                 MessageBox.Show("保存しました", "設定", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             catch (Exception)
@@ -1122,8 +1123,7 @@ namespace WelbeLix.VSTO.UI.Forms
             lstMargins.SelectedIndex = 0;
             LoadMarginValues(0);
             // These texts are set after LoadMarginValues. The default entry holds its own values
-            // until SaveCurrentMarginValues copies these boxes into it on Save, LostFocus or a
-            // selection change.
+            // until SaveCurrentMarginValues copies these boxes into it on Save or LostFocus.
             txtMarginL.Text = "0.25";
             txtMarginR.Text = "0.25";
             txtMarginT.Text = "0.13";
@@ -1391,10 +1391,7 @@ namespace WelbeLix.VSTO.UI.Forms
         private void MarginList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (_suppressMarginEvents) return;
-            // The edits of the entry being left are committed first. lstMargins.SelectedIndex
-            // already points at the new entry when this runs, so the values are written to the
-            // newly selected entry before it is loaded.
-            SaveCurrentMarginValues();
+            // The value boxes commit their own edits, so the newly selected entry is only loaded.
             LoadMarginValues(lstMargins.SelectedIndex);
         }
 

@@ -103,12 +103,10 @@ namespace WelbeLix.VSTO.UI.TaskPanes
                         {
                             if (currentGroup.Items.Count == 0)
                             {
-                                // The group name comes from the first word of the first color's
-                                // name, with "msoTheme" and "Color" removed. Example:
-                                // "msoThemeColorAccent1 Lighter" becomes "Accent1".
-                                string fullName = c.Name.Split(' ')[0];
-                                string gName = fullName.Replace("msoTheme", "").Replace("Color", "");
-                                currentGroup.GroupName = gName;
+                                // The group name is the first color's name before " (".
+                                // Example: "アクセント 1 (+80%)" becomes "アクセント 1".
+                                int cut = c.Name.IndexOf(" (");
+                                currentGroup.GroupName = cut >= 0 ? c.Name.Substring(0, cut) : c.Name;
                             }
                             currentGroup.Items.Add(c);
                         }
