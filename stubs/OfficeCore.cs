@@ -2,7 +2,9 @@
 // assembly. It declares only the types and members this add-in calls, as plain classes that keep
 // their values, so the add-in builds and runs without Office.
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
+using Font = Microsoft.Office.Interop.PowerPoint.Font;
 
 namespace Microsoft.Office.Core
 {
@@ -10,7 +12,7 @@ namespace Microsoft.Office.Core
 
     public enum MsoShapeType
     {
-        msoAutoShape = 1, msoFreeform = 5, msoGroup = 6, msoLine = 9, msoPlaceholder = 14
+        msoAutoShape = 1, msoFreeform = 5, msoGroup = 6, msoLine = 9, msoPlaceholder = 14, msoTable = 19
     }
 
     public enum MsoAutoShapeType { msoShapeRectangle = 1, msoShapeOval = 9, msoShapePie = 142 }
@@ -94,45 +96,78 @@ namespace Microsoft.Office.Core
         public float MarginBottom { get => frame.MarginBottom; set => frame.MarginBottom = value; }
         public MsoTriState HasText => frame.HasText;
         public MsoAutoSize AutoSize { get; set; }
-        public TextRange2 TextRange { get; } = new TextRange2();
+        /// <summary>The shape's text as paragraphs; its font is TextFrame.TextRange.Font.</summary>
+        public TextRange2 TextRange => frame.TextRange.Paragraphs2();
     }
 
+    /// <summary>Whole paragraphs of one shape's text, each with its own format.</summary>
     public class TextRange2
     {
-        public Font2 Font { get; } = new Font2();
-        public ParagraphFormat2 ParagraphFormat { get; } = new ParagraphFormat2();
-        public int Count => 1;
-        // Paragraphs(Start, Length); this stand-in has one paragraph.
-        public TextRange2 this[int Start, int Length] => this;
+        private readonly Font font;
+        private readonly ParagraphState[] paragraphs;
+        internal TextRange2(Font font, ParagraphState[] paragraphs) { this.font = font; this.paragraphs = paragraphs; }
+
+        public Font2 Font => new Font2(font);
+        public ParagraphFormat2 ParagraphFormat => new ParagraphFormat2(paragraphs);
+        public int Count => paragraphs.Length;
+        /// <summary>Paragraphs(Start, Length): Start -1 gives them all, Length -1 the one at Start.</summary>
+        public TextRange2 this[int Start, int Length] => Start == -1 ? this
+            : new TextRange2(font, paragraphs.Skip(Start - 1).Take(Length == -1 ? 1 : Length).ToArray());
     }
 
+    /// <summary>Font names, read from the first font and set on them all.</summary>
     public class Font2
     {
-        public string Name { get; set; }
-        public string NameFarEast { get; set; }
-        public string NameAscii { get; set; }
-        public string NameComplexScript { get; set; }
-        public string NameOther { get; set; }
+        private readonly Font[] fonts;
+        internal Font2(params Font[] fonts) { this.fonts = fonts; }
+
+        public string Name { get => fonts[0].Name; set => Set(f => f.Name = value); }
+        public string NameFarEast { get => fonts[0].NameFarEast; set => Set(f => f.NameFarEast = value); }
+        public string NameAscii { get => fonts[0].NameAscii; set => Set(f => f.NameAscii = value); }
+        public string NameComplexScript { get => fonts[0].NameComplexScript; set => Set(f => f.NameComplexScript = value); }
+        public string NameOther { get => fonts[0].NameOther; set => Set(f => f.NameOther = value); }
+        private void Set(Action<Font> set) { foreach (var f in fonts) set(f); }
     }
 
+    /// <summary>One paragraph's format and bullet.</summary>
+    internal class ParagraphState
+    {
+        internal int IndentLevel = 1, BulletStartValue = 1, BulletCharacter;
+        internal MsoParagraphAlignment Alignment;
+        internal float FirstLineIndent, LeftIndent, BulletRelativeSize = 1;
+        internal MsoTriState HangingPunctuation, BulletVisible;
+        internal MsoBulletType BulletType;
+        internal MsoNumberedBulletStyle BulletStyle;
+        internal readonly Font BulletFont = new Font();
+    }
+
+    /// <summary>A range's paragraph format, read from its first paragraph and set on them all.</summary>
     public class ParagraphFormat2
     {
-        public int IndentLevel { get; set; } = 1;
-        public MsoParagraphAlignment Alignment { get; set; }
-        public float FirstLineIndent { get; set; }
-        public MsoTriState HangingPunctuation { get; set; }
-        public float LeftIndent { get; set; }
-        public BulletFormat2 Bullet { get; } = new BulletFormat2();
+        private readonly ParagraphState[] paragraphs;
+        internal ParagraphFormat2(ParagraphState[] paragraphs) { this.paragraphs = paragraphs; Bullet = new BulletFormat2(paragraphs); }
+
+        public int IndentLevel { get => paragraphs[0].IndentLevel; set => Set(p => p.IndentLevel = value); }
+        public MsoParagraphAlignment Alignment { get => paragraphs[0].Alignment; set => Set(p => p.Alignment = value); }
+        public float FirstLineIndent { get => paragraphs[0].FirstLineIndent; set => Set(p => p.FirstLineIndent = value); }
+        public MsoTriState HangingPunctuation { get => paragraphs[0].HangingPunctuation; set => Set(p => p.HangingPunctuation = value); }
+        public float LeftIndent { get => paragraphs[0].LeftIndent; set => Set(p => p.LeftIndent = value); }
+        public BulletFormat2 Bullet { get; }
+        private void Set(Action<ParagraphState> set) { foreach (var p in paragraphs) set(p); }
     }
 
     public class BulletFormat2
     {
-        public MsoTriState Visible { get; set; }
-        public MsoBulletType Type { get; set; }
-        public float RelativeSize { get; set; } = 1;
-        public Font2 Font { get; } = new Font2();
-        public MsoNumberedBulletStyle Style { get; set; }
-        public int StartValue { get; set; } = 1;
-        public int Character { get; set; }
+        private readonly ParagraphState[] paragraphs;
+        internal BulletFormat2(ParagraphState[] paragraphs) { this.paragraphs = paragraphs; }
+
+        public MsoTriState Visible { get => paragraphs[0].BulletVisible; set => Set(p => p.BulletVisible = value); }
+        public MsoBulletType Type { get => paragraphs[0].BulletType; set => Set(p => p.BulletType = value); }
+        public float RelativeSize { get => paragraphs[0].BulletRelativeSize; set => Set(p => p.BulletRelativeSize = value); }
+        public Font2 Font => new Font2(paragraphs.Select(p => p.BulletFont).ToArray());
+        public MsoNumberedBulletStyle Style { get => paragraphs[0].BulletStyle; set => Set(p => p.BulletStyle = value); }
+        public int StartValue { get => paragraphs[0].BulletStartValue; set => Set(p => p.BulletStartValue = value); }
+        public int Character { get => paragraphs[0].BulletCharacter; set => Set(p => p.BulletCharacter = value); }
+        private void Set(Action<ParagraphState> set) { foreach (var p in paragraphs) set(p); }
     }
 }

@@ -32,6 +32,9 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// <summary>The main window's handle; this stand-in has no window.</summary>
         public int HWND => 0;
 
+        /// <summary>What Shape.Copy kept for Shapes.Paste.</summary>
+        internal Shape copied;
+
         public event EApplication_WindowSelectionChangeEventHandler WindowSelectionChange;
         public event EApplication_WindowActivateEventHandler WindowActivate;
 
@@ -47,6 +50,8 @@ namespace Microsoft.Office.Interop.PowerPoint
     {
         private readonly Application app;
         internal readonly List<Shape> selected = new List<Shape>();
+        internal TextRange selectedText;
+        internal Slide selectedSlide;
 
         internal DocumentWindow(Application app, Slide slide)
         {
@@ -60,25 +65,37 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         internal void Select(Shape shape, bool replace)
         {
-            if (replace)
-            {
-                if (selected.Count == 1 && selected[0] == shape) return;
-                selected.Clear();
-            }
-            else if (selected.Contains(shape)) return;
-            selected.Add(shape);
-            app.RaiseWindowSelectionChange(Selection);
+            if (selectedText == null && selectedSlide == null
+                && (replace ? selected.Count == 1 && selected[0] == shape : selected.Contains(shape))) return;
+            if (replace) selected.Clear();
+            if (!selected.Contains(shape)) selected.Add(shape);
+            Changed(null, null);
+        }
+
+        /// <summary>Selects text (its shape is then the selected shape) or a slide (no shapes).</summary>
+        internal void Select(TextRange text, Slide slide)
+        {
+            selected.Clear();
+            if (text != null) selected.Add(text.shape);
+            Changed(text, slide);
         }
 
         internal void Unselect(Shape shape)
         {
-            if (selected.Remove(shape)) app.RaiseWindowSelectionChange(Selection);
+            if (selected.Remove(shape)) Changed(null, null);
         }
 
         internal void UnselectAll()
         {
-            if (selected.Count == 0) return;
+            if (selected.Count == 0 && selectedSlide == null) return;
             selected.Clear();
+            Changed(null, null);
+        }
+
+        private void Changed(TextRange text, Slide slide)
+        {
+            selectedText = text;
+            selectedSlide = slide;
             app.RaiseWindowSelectionChange(Selection);
         }
     }
@@ -90,15 +107,17 @@ namespace Microsoft.Office.Interop.PowerPoint
         private readonly DocumentWindow window;
         internal Selection(DocumentWindow window) { this.window = window; }
 
-        public PpSelectionType Type => window.selected.Count > 0 ? PpSelectionType.ppSelectionShapes : PpSelectionType.ppSelectionNone;
+        public PpSelectionType Type => window.selectedText != null ? PpSelectionType.ppSelectionText
+            : window.selectedSlide != null ? PpSelectionType.ppSelectionSlides
+            : window.selected.Count > 0 ? PpSelectionType.ppSelectionShapes : PpSelectionType.ppSelectionNone;
         /// <summary>The selected shapes in selection order, as a snapshot.</summary>
         public ShapeRange ShapeRange => new ShapeRange(window.selected);
         public void Unselect() => window.UnselectAll();
 
-        // Text and slide selections are not made by this stand-in.
-        public TextRange TextRange => null;
-        public TextRange2 TextRange2 => null;
-        public SlideRange SlideRange { get; } = new SlideRange();
+        /// <summary>The selected text; TextRange2 is the paragraphs that it touches.</summary>
+        public TextRange TextRange => window.selectedText;
+        public TextRange2 TextRange2 => window.selectedText?.Paragraphs2();
+        public SlideRange SlideRange => new SlideRange(window.selectedSlide);
     }
 
     public class Presentation
@@ -135,8 +154,10 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class SlideRange : IEnumerable
     {
-        public int Count => 0;
-        public IEnumerator GetEnumerator() => Enumerable.Empty<Slide>().GetEnumerator();
+        private readonly List<Slide> items = new List<Slide>();
+        internal SlideRange(Slide slide) { if (slide != null) items.Add(slide); }
+        public int Count => items.Count;
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public class Slide
@@ -153,6 +174,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Shapes Shapes { get; }
         public Application Application => presentation.Application;
         public int SlideNumber => presentation.Slides.IndexOf(this) + 1;
+
+        public void Select() => Application.ActiveWindow.Select(null, this);
     }
 
     public class Shapes : IEnumerable
@@ -174,6 +197,21 @@ namespace Microsoft.Office.Interop.PowerPoint
                 Math.Min(BeginX, EndX), Math.Min(BeginY, EndY), Math.Abs(EndX - BeginX), Math.Abs(EndY - BeginY));
             line.Fill.Visible = MsoTriState.msoFalse;
             return Add(line);
+        }
+
+        /// <summary>A table shape whose cells each hold a shape with its own text frame.</summary>
+        public Shape AddTable(int NumRows, int NumColumns, float Left, float Top, float Width, float Height)
+        {
+            var shape = Add(new Shape(slide, MsoShapeType.msoTable, "Table", Left, Top, Width, Height));
+            shape.Table = new Table(slide, NumRows, NumColumns);
+            return shape;
+        }
+
+        /// <summary>Adds a copy of what Shape.Copy kept on top of the slide's shapes.</summary>
+        public ShapeRange Paste()
+        {
+            var copied = slide.Application.copied ?? throw new InvalidOperationException("Nothing has been copied.");
+            return new ShapeRange(new[] { Add(copied.CopyTo(slide)) });
         }
 
         private Shape Add(Shape shape)
@@ -262,8 +300,10 @@ namespace Microsoft.Office.Interop.PowerPoint
             Name = baseName + " " + (Id - 1);
             this.left = left; this.top = top; this.width = width; this.height = height;
             HasTextFrame = type == MsoShapeType.msoAutoShape ? MsoTriState.msoTrue : MsoTriState.msoFalse;
-            TextFrame = new TextFrame();
+            TextFrame = new TextFrame(this);
             TextFrame2 = new TextFrame2(TextFrame);
+            Fill = new FillFormat(slide);
+            Line = new LineFormat(slide);
             if (type == MsoShapeType.msoGroup) GroupItems = new GroupShapes();
         }
 
@@ -271,6 +311,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         public string Name { get; set; }
         public MsoShapeType Type { get; }
         public Application Application => slide.Application;
+        /// <summary>The slide that the shape is on.</summary>
+        public object Parent => slide;
 
         // A group's frame is the union of its members' frames; moving or resizing the group moves
         // or scales its members.
@@ -321,10 +363,10 @@ namespace Microsoft.Office.Interop.PowerPoint
         public MsoTriState HasTextFrame { get; internal set; }
         public TextFrame TextFrame { get; }
         public TextFrame2 TextFrame2 { get; }
-        public MsoTriState HasTable => MsoTriState.msoFalse;
-        public Table Table => null;
-        public FillFormat Fill { get; } = new FillFormat();
-        public LineFormat Line { get; } = new LineFormat();
+        public MsoTriState HasTable => Table != null ? MsoTriState.msoTrue : MsoTriState.msoFalse;
+        public Table Table { get; internal set; }
+        public FillFormat Fill { get; }
+        public LineFormat Line { get; }
         public Adjustments Adjustments { get; } = new Adjustments();
         public GroupShapes GroupItems { get; }
 
@@ -333,6 +375,30 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Select(MsoTriState Replace = MsoTriState.msoTrue) =>
             slide.Application.ActiveWindow.Select(this, Replace == MsoTriState.msoTrue);
+
+        /// <summary>Keeps a copy of the shape as it is now for Shapes.Paste.</summary>
+        public void Copy() => slide.Application.copied = CopyTo(slide);
+
+        /// <summary>A new shape like this one, with its text, fill, line and members, on no list yet.</summary>
+        internal Shape CopyTo(Slide target)
+        {
+            var copy = new Shape(target, Type, "", left, top, width, height)
+                { Name = Name, Rotation = Rotation, LockAspectRatio = LockAspectRatio, HasTextFrame = HasTextFrame };
+            copy.TextFrame.TextRange.Text = TextFrame.TextRange.Text;
+            copy.Fill.Visible = Fill.Visible;
+            Fill.ForeColor.CopyTo(copy.Fill.ForeColor);
+            copy.Line.Visible = Line.Visible;
+            copy.Line.Weight = Line.Weight;
+            copy.Line.DashStyle = Line.DashStyle;
+            Line.ForeColor.CopyTo(copy.Line.ForeColor);
+            foreach (var m in GroupItems?.items ?? new List<Shape>())
+            {
+                var member = m.CopyTo(target);
+                member.group = copy;
+                copy.GroupItems.items.Add(member);
+            }
+            return copy;
+        }
 
         public void Delete()
         {
@@ -372,32 +438,53 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class ColorFormat
     {
+        private readonly Slide slide;
         private int rgb;
         private MsoThemeColorIndex themeColor = MsoThemeColorIndex.msoNotThemeColor;
+        internal ColorFormat(Slide slide) { this.slide = slide; }
 
-        public int RGB { get => rgb; set { rgb = value; themeColor = MsoThemeColorIndex.msoNotThemeColor; } }
+        /// <summary>
+        /// A theme colour's RGB is the one in its slide master's theme colour scheme: Text1,
+        /// Background1, Text2 and Background2 are Dark1, Light1, Dark2 and Light2.
+        /// </summary>
+        public int RGB
+        {
+            get => themeColor == MsoThemeColorIndex.msoNotThemeColor || slide == null ? rgb
+                : slide.presentation.SlideMaster.Theme.ThemeColorScheme.Colors((MsoThemeColorSchemeIndex)((int)themeColor > 12 ? (int)themeColor - 12 : (int)themeColor)).RGB;
+            set { rgb = value; themeColor = MsoThemeColorIndex.msoNotThemeColor; }
+        }
         public MsoThemeColorIndex ObjectThemeColor { get => themeColor; set => themeColor = value; }
         public MsoColorType Type => themeColor == MsoThemeColorIndex.msoNotThemeColor ? MsoColorType.msoColorTypeRGB : MsoColorType.msoColorTypeScheme;
         public float Brightness { get; set; }
+
+        internal void CopyTo(ColorFormat other)
+        {
+            other.rgb = rgb;
+            other.themeColor = themeColor;
+            other.Brightness = Brightness;
+        }
     }
 
     public class FillFormat
     {
+        internal FillFormat(Slide slide) { ForeColor = new ColorFormat(slide); }
         public MsoTriState Visible { get; set; } = MsoTriState.msoTrue;
-        public ColorFormat ForeColor { get; } = new ColorFormat();
+        public ColorFormat ForeColor { get; }
     }
 
     public class LineFormat
     {
+        internal LineFormat(Slide slide) { ForeColor = new ColorFormat(slide); }
         public MsoTriState Visible { get; set; } = MsoTriState.msoTrue;
-        public ColorFormat ForeColor { get; } = new ColorFormat();
+        public ColorFormat ForeColor { get; }
         public float Weight { get; set; } = 0.75f;
         public MsoLineDashStyle DashStyle { get; set; } = MsoLineDashStyle.msoLineSolid;
     }
 
     public class TextFrame
     {
-        public TextRange TextRange { get; } = new TextRange();
+        internal TextFrame(Shape shape) { TextRange = new TextRange(shape); }
+        public TextRange TextRange { get; }
         public MsoTriState HasText => string.IsNullOrEmpty(TextRange.Text) ? MsoTriState.msoFalse : MsoTriState.msoTrue;
         public MsoTriState WordWrap { get; set; } = MsoTriState.msoTrue;
         public float MarginLeft { get; set; } = 7.2f;
@@ -408,9 +495,17 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class TextRange
     {
+        internal readonly Shape shape;
         private readonly TextRange owner;
         private string text = "";
-        internal TextRange(TextRange owner = null, int start = 1, int length = 0) { this.owner = owner; Start = start; Length = length; }
+        /// <summary>The whole text's paragraph formats, one a paragraph.</summary>
+        private readonly List<ParagraphState> paragraphs = new List<ParagraphState>();
+
+        internal TextRange(Shape shape, TextRange owner = null, int start = 1, int length = 0)
+        {
+            this.shape = shape; this.owner = owner; Start = start; Length = length;
+            Font = new Font(shape.slide);
+        }
 
         /// <summary>The whole text, or for a range found in it, its part of the owner's text.</summary>
         public string Text
@@ -425,7 +520,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             }
         }
 
-        public Font Font { get; } = new Font();
+        public Font Font { get; }
         public int Start { get; }
         public int Length { get; private set; }
 
@@ -434,7 +529,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             var comparison = MatchCase == MsoTriState.msoTrue ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
             int at = string.IsNullOrEmpty(FindWhat) || After > text.Length ? -1 : text.IndexOf(FindWhat, After, comparison);
-            return at < 0 ? null : new TextRange(this, at + 1, FindWhat.Length);
+            return at < 0 ? null : new TextRange(shape, this, at + 1, FindWhat.Length);
         }
 
         /// <summary>Replaces the first match after After and returns the new text's range, or null.</summary>
@@ -445,29 +540,61 @@ namespace Microsoft.Office.Interop.PowerPoint
             return found;
         }
 
-        public TextRange PasteSpecial(PpPasteDataType DataType, MsoTriState DisplayAsIcon, string IconFileName, int IconIndex, string IconLabel, MsoTriState Link) => this;
+        /// <summary>Puts the clipboard's text in place of this range, which then holds it.</summary>
+        public TextRange PasteSpecial(PpPasteDataType DataType, MsoTriState DisplayAsIcon, string IconFileName, int IconIndex, string IconLabel, MsoTriState Link)
+        {
+            if (!System.Windows.Forms.Clipboard.ContainsText()) throw new InvalidOperationException("The clipboard holds no text.");
+            Text = System.Windows.Forms.Clipboard.GetText();
+            return this;
+        }
+
+        /// <summary>Makes this text the window's selection.</summary>
+        public void Select() => shape.slide.Application.ActiveWindow.Select(this, null);
+
+        /// <summary>The paragraphs (split at "\r") that this range touches, in Office's text model.</summary>
+        internal TextRange2 Paragraphs2()
+        {
+            var root = owner ?? this;
+            int count = root.text.Split('\r').Length;
+            while (root.paragraphs.Count < count) root.paragraphs.Add(new ParagraphState());
+            root.paragraphs.RemoveRange(count, root.paragraphs.Count - count);
+            int first = root.text.Substring(0, Start - 1).Count(c => c == '\r');
+            return new TextRange2(root.Font, root.paragraphs.Skip(first).Take(Text.Count(c => c == '\r') + 1).ToArray());
+        }
     }
 
     public class Font
     {
+        internal Font(Slide slide = null) { Color = new ColorFormat(slide); }
         public string Name { get; set; }
         public string NameFarEast { get; set; }
         public string NameAscii { get; set; }
         public string NameComplexScript { get; set; }
         public string NameOther { get; set; }
         public float Size { get; set; } = 18;
-        public ColorFormat Color { get; } = new ColorFormat();
+        public ColorFormat Color { get; }
     }
 
-    // HasTable is always msoFalse here, so tables are never reached.
     public class Table
     {
-        public Rows Rows { get; } = new Rows();
-        public Columns Columns { get; } = new Columns();
-        public Cell Cell(int Row, int Column) => throw new ArgumentOutOfRangeException(nameof(Row));
+        private readonly Cell[,] cells;
+
+        internal Table(Slide slide, int rows, int columns)
+        {
+            cells = new Cell[rows, columns];
+            for (int r = 0; r < rows; r++)
+                for (int c = 0; c < columns; c++)
+                    cells[r, c] = new Cell(new Shape(slide, MsoShapeType.msoAutoShape, "Cell", 0, 0, 0, 0));
+            Rows = new Rows(rows);
+            Columns = new Columns(columns);
+        }
+
+        public Rows Rows { get; }
+        public Columns Columns { get; }
+        public Cell Cell(int Row, int Column) => cells[Row - 1, Column - 1];
     }
 
-    public class Rows { public int Count => 0; }
-    public class Columns { public int Count => 0; }
-    public class Cell { public Shape Shape => null; }
+    public class Rows { internal Rows(int count) { Count = count; } public int Count { get; } }
+    public class Columns { internal Columns(int count) { Count = count; } public int Count { get; } }
+    public class Cell { internal Cell(Shape shape) { Shape = shape; } public Shape Shape { get; } }
 }

@@ -163,5 +163,7 @@ public class ShapeJobTests
         Assert.Equal(true, session.Call("ChangeWordWrap_getPressed", box));
         session.App.ActiveWindow.Selection.Unselect();
         Assert.Equal(false, session.Call("ChangeWordWrap_getPressed", box));
+        session["B"].TextFrame.TextRange.Select();
+        Assert.Equal(true, session.Call("ChangeWordWrap_getPressed", box));
     }
 }
