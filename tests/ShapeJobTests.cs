@@ -66,6 +66,14 @@ public class ShapeJobTests
         Assert.Equal(300.25, s[1].Left, 3);
         Assert.Equal(500.5, s[5].Left, 3);
         Assert.Equal(s[0].Top, s[2].Top);
+
+        // One gap, and gaps all alike, still part the columns.
+        var pair = new Session("*A 100 100 100 50", "*B 500 102 100 50");
+        pair.Use("AlignChart");
+        Session.Near(new[] { 100f, 500f, 101f, 101f }, pair["A"].Left, pair["B"].Left, pair["A"].Top, pair["B"].Top);
+        var even = new Session("*A 100 100 100 50", "*B 300 100 100 50", "*C 500 100 100 50");
+        even.Use("AlignChart");
+        Session.Near(new[] { 100f, 300f, 500f }, even["A"].Left, even["B"].Left, even["C"].Left);
     }
 
     [Fact]

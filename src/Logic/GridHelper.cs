@@ -71,15 +71,14 @@ namespace WelbeLix.VSTO.Logic
 
         private static double OtsuThreshold(double[] gaps)
         {
-            // With one gap that gap itself is the threshold, and since gaps > threshold is strict,
-            // it never splits.
-            if (gaps.Length <= 1) return gaps.Length == 1 ? gaps[0] : 0;
+            // One gap gives no cut, so 0 is returned and the caller's minSeparation decides.
+            if (gaps.Length <= 1) return 0;
             double[] sorted = gaps.OrderBy(g => g).ToArray();
             int n = sorted.Length;
             double total = sorted.Sum();
-            // If no cut gives a positive between-class variance, as when all gaps are equal, the
-            // largest gap is returned and nothing splits.
-            double minVal = sorted[n - 1];
+            // If no cut gives a positive between-class variance, as when all gaps are equal, 0 is
+            // returned and the caller's minSeparation decides.
+            double minVal = 0;
             double maxVar = 0;
 
             double sumB = 0;

@@ -441,10 +441,9 @@ namespace WelbeLix.VSTO.Logic
 
                 if (data[i] == '\t')
                 {
+                    // A tab at the very end means one more empty cell, which the pass at
+                    // i == data.Length adds.
                     i++;
-                    // A tab at the very end means one more empty cell. The loop would otherwise
-                    // break before adding it.
-                    if (i == data.Length) currentRow.Add("");
                 }
                 else if (data[i] == '\n')
                 {
