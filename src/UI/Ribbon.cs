@@ -85,7 +85,7 @@ namespace WelbeLix.VSTO.UI
         {
             Assembly asm = Assembly.GetExecutingAssembly();
             // An image id of "AlignLeft" looks up "AltShift_VSTO.Resources.Images.AlignLeft.png"
-            // first.
+            // first. The image is copied, since a Bitmap needs its stream for as long as it lives.
             string resourcePath = "AltShift_VSTO.Resources.Images." + imageId + ".png";
 
             // まず完全なリソースパスで検索
@@ -93,7 +93,7 @@ namespace WelbeLix.VSTO.UI
             {
                 if (stream != null)
                 {
-                    return new Bitmap(stream);
+                    using (Bitmap image = new Bitmap(stream)) return new Bitmap(image);
                 }
             }
 
@@ -110,7 +110,7 @@ namespace WelbeLix.VSTO.UI
                     {
                         if (stream != null)
                         {
-                            return new Bitmap(stream);
+                            using (Bitmap image = new Bitmap(stream)) return new Bitmap(image);
                         }
                     }
                 }
@@ -127,7 +127,10 @@ namespace WelbeLix.VSTO.UI
         public void toggleButton_onAction(IRibbonControl control, bool pressed)
         {
             // A release of the pressed button is ignored. Choosing the other button is what moves
-            // the selection, so the pair acts like radio buttons.
+            // the selection, so the pair acts like radio buttons: both are redrawn from
+            // toggleButton_getPressed once this callback returns.
+            ribbon?.InvalidateControl("tglA");
+            ribbon?.InvalidateControl("tglB");
             if (!pressed) return;
 
             if (control.Id == "tglA")
@@ -756,7 +759,7 @@ namespace WelbeLix.VSTO.UI
             // null version falls back to the generic label.
             if (!string.IsNullOrEmpty(ver))
             {
-                return "v" + ver + " に更新&#xD;";
+                return "v" + ver + " に更新\r";
             }
             return "アップデートあり";
         }

@@ -852,7 +852,7 @@ namespace WelbeLix.VSTO.UI.Forms
                 settings.ReferenceObject_FirstSelected = rdoRefFirst.IsChecked.GetValueOrDefault();
                 settings.ReferenceObject_LastSelected = rdoRefLast.IsChecked.GetValueOrDefault();
 
-                // Margin edits reach _workingMargins only on LostFocus or a list selection change.
+                // Margin value edits reach _workingMargins only on LostFocus.
                 // Clicking Save straight from a value box may not have committed it yet, so the
                 // current box values are saved first.
                 SaveCurrentMarginValues();
@@ -1277,9 +1277,10 @@ namespace WelbeLix.VSTO.UI.Forms
 
             int active = cmbActiveBodyRange.SelectedIndex;
             _workingBodyRanges.RemoveAt(idx);
-            // If the active entry was the last one and got removed, the active choice moves to the
-            // new last entry. Removing an entry before the active one does not shift the active
-            // index, so it then points to the entry that followed.
+            // Removing an entry before the active one shifts the active index with it. If the
+            // active entry was the last one and got removed, the active choice moves to the new
+            // last entry.
+            if (idx < active) active--;
             if (active >= _workingBodyRanges.Count) active = _workingBodyRanges.Count - 1;
 
             RefreshBodyRangeList();
@@ -1466,6 +1467,7 @@ namespace WelbeLix.VSTO.UI.Forms
 
             int active = cmbActiveMargin.SelectedIndex;
             _workingMargins.RemoveAt(idx);
+            if (idx < active) active--;
             if (active >= _workingMargins.Count) active = _workingMargins.Count - 1;
 
             RefreshMarginList();
