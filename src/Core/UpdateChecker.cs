@@ -79,7 +79,9 @@ namespace WelbeLix.VSTO.Core
                 };
                 var proc = Process.Start(psi);
                 if (proc == null) return false;
-                await Task.Run(() => proc.WaitForExit(60000));
+                // The installer is waited for to the end, since the package is deleted below
+                // and ExitCode can be read only once it has exited.
+                await Task.Run(() => proc.WaitForExit());
                 progress?.Invoke(100);
                 return proc.ExitCode == 0;
             }
