@@ -4,7 +4,7 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using System;
 using System.Linq;
-using Marp = System.Runtime.InteropServices.Marshal;
+using System.Runtime.InteropServices;
 
 namespace WelbeLix.VSTO.Logic
 {
@@ -55,7 +55,7 @@ namespace WelbeLix.VSTO.Logic
                 {
                     // Every wrapper taken from the ShapeRange is released, including the skipped
                     // basis item, so that COM references do not accumulate.
-                    Marp.ReleaseComObject(shape);
+                    Marshal.ReleaseComObject(shape);
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace WelbeLix.VSTO.Logic
                 }
                 finally
                 {
-                    Marp.ReleaseComObject(shape);
+                    Marshal.ReleaseComObject(shape);
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace WelbeLix.VSTO.Logic
                 }
                 finally
                 {
-                    Marp.ReleaseComObject(shape);
+                    Marshal.ReleaseComObject(shape);
                 }
             }
         }
@@ -188,7 +188,7 @@ namespace WelbeLix.VSTO.Logic
                 }
                 finally
                 {
-                    Marp.ReleaseComObject(shape);
+                    Marshal.ReleaseComObject(shape);
                 }
             }
         }
@@ -367,7 +367,7 @@ namespace WelbeLix.VSTO.Logic
                 }
                 finally
                 {
-                    Marp.ReleaseComObject(shape);
+                    Marshal.ReleaseComObject(shape);
                 }
             }
         }
@@ -397,7 +397,7 @@ namespace WelbeLix.VSTO.Logic
                 }
                 finally
                 {
-                    Marp.ReleaseComObject(shape);
+                    Marshal.ReleaseComObject(shape);
                 }
             }
         }
@@ -429,7 +429,7 @@ namespace WelbeLix.VSTO.Logic
                 }
                 finally
                 {
-                    Marp.ReleaseComObject(shape);
+                    Marshal.ReleaseComObject(shape);
                 }
             }
         }
@@ -451,14 +451,14 @@ namespace WelbeLix.VSTO.Logic
             {
                 Shape s = shapes[i];
                 try { if (s.Width > maxWidth) maxWidth = s.Width; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
 
             for (int i = 1; i <= shapes.Count; i++)
             {
                 Shape s = shapes[i];
                 try { s.Width = maxWidth; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
         }
 
@@ -474,14 +474,14 @@ namespace WelbeLix.VSTO.Logic
             {
                 Shape s = shapes[i];
                 try { if (s.Width < minWidth) minWidth = s.Width; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
 
             for (int i = 1; i <= shapes.Count; i++)
             {
                 Shape s = shapes[i];
                 try { s.Width = minWidth; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
         }
 
@@ -495,14 +495,14 @@ namespace WelbeLix.VSTO.Logic
             {
                 Shape s = shapes[i];
                 try { if (s.Height > maxHeight) maxHeight = s.Height; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
 
             for (int i = 1; i <= shapes.Count; i++)
             {
                 Shape s = shapes[i];
                 try { s.Height = maxHeight; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
         }
 
@@ -516,14 +516,14 @@ namespace WelbeLix.VSTO.Logic
             {
                 Shape s = shapes[i];
                 try { if (s.Height < minHeight) minHeight = s.Height; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
 
             for (int i = 1; i <= shapes.Count; i++)
             {
                 Shape s = shapes[i];
                 try { s.Height = minHeight; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
         }
 
@@ -543,7 +543,7 @@ namespace WelbeLix.VSTO.Logic
                     if (s.Width > maxWidth) maxWidth = s.Width;
                     if (s.Height > maxHeight) maxHeight = s.Height;
                 }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
 
             // Every shape is written, including the one that already has the extreme value; for
@@ -552,7 +552,7 @@ namespace WelbeLix.VSTO.Logic
             {
                 Shape s = shapes[i];
                 try { s.Width = maxWidth; s.Height = maxHeight; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
         }
 
@@ -570,14 +570,14 @@ namespace WelbeLix.VSTO.Logic
                     if (s.Width < minWidth) minWidth = s.Width;
                     if (s.Height < minHeight) minHeight = s.Height;
                 }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
 
             for (int i = 1; i <= shapes.Count; i++)
             {
                 Shape s = shapes[i];
                 try { s.Width = minWidth; s.Height = minHeight; }
-                finally { Marp.ReleaseComObject(s); }
+                finally { Marshal.ReleaseComObject(s); }
             }
         }
 
