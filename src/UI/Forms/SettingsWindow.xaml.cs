@@ -1527,39 +1527,15 @@ namespace WelbeLix.VSTO.UI.Forms
             if (cmbChartFont != null) cmbChartFont.IsEnabled = !chkChartFontAuto.IsChecked.GetValueOrDefault();
             if (cmbTAFont != null) cmbTAFont.IsEnabled = !chkTAFontAuto.IsChecked.GetValueOrDefault();
 
-            // 塗りつぶし・枠線の RGB 入力欄
-            var _shaftFill = txtShaftFillR;
-            var _shaftFillG = txtShaftFillG;
-            var _shaftFillB = txtShaftFillB;
-            var _stickyFill = txtStickyFillR;
-            var _stickyFillG = txtStickyFillG;
-            var _stickyFillB = txtStickyFillB;
-            var _chartFill = txtChartFillR;
-            var _chartFillG = txtChartFillG;
-            var _chartFillB = txtChartFillB;
-            var _taFill = txtTAFillR;
-            var _taFillG = txtTAFillG;
-            var _taFillB = txtTAFillB;
-
-            var _stickyOutline = txtStickyOutR;
-            var _stickyOutlineG = txtStickyOutG;
-            var _stickyOutlineB = txtStickyOutB;
-            var _chartOutline = txtChartOutR;
-            var _chartOutlineG = txtChartOutG;
-            var _chartOutlineB = txtChartOutB;
-            var _taOutline = txtTAOutR;
-            var _taOutlineG = txtTAOutG;
-            var _taOutlineB = txtTAOutB;
-
             // 色無しのチェック状態によって、色指定・設定を無効化
-            SetRgbEnabled(_shaftFill, _shaftFillG, _shaftFillB, null, !chkShaftFillNone.IsChecked.GetValueOrDefault());
-            SetRgbEnabled(_stickyFill, _stickyFillG, _stickyFillB, null, !chkStickyFillNone.IsChecked.GetValueOrDefault());
-            SetRgbEnabled(_chartFill, _chartFillG, _chartFillB, null, !chkChartFillNone.IsChecked.GetValueOrDefault());
-            SetRgbEnabled(_taFill, _taFillG, _taFillB, null, !chkTAFillNone.IsChecked.GetValueOrDefault());
+            SetRgbEnabled(txtShaftFillR, txtShaftFillG, txtShaftFillB, null, !chkShaftFillNone.IsChecked.GetValueOrDefault());
+            SetRgbEnabled(txtStickyFillR, txtStickyFillG, txtStickyFillB, null, !chkStickyFillNone.IsChecked.GetValueOrDefault());
+            SetRgbEnabled(txtChartFillR, txtChartFillG, txtChartFillB, null, !chkChartFillNone.IsChecked.GetValueOrDefault());
+            SetRgbEnabled(txtTAFillR, txtTAFillG, txtTAFillB, null, !chkTAFillNone.IsChecked.GetValueOrDefault());
 
-            SetRgbEnabled(_stickyOutline, _stickyOutlineG, _stickyOutlineB, cmbStickyOutThick, !chkStickyOutNone.IsChecked.GetValueOrDefault());
-            SetRgbEnabled(_chartOutline, _chartOutlineG, _chartOutlineB, cmbChartOutThick, !chkChartOutNone.IsChecked.GetValueOrDefault());
-            SetRgbEnabled(_taOutline, _taOutlineG, _taOutlineB, cmbTAOutThick, !chkTAOutNone.IsChecked.GetValueOrDefault());
+            SetRgbEnabled(txtStickyOutR, txtStickyOutG, txtStickyOutB, cmbStickyOutThick, !chkStickyOutNone.IsChecked.GetValueOrDefault());
+            SetRgbEnabled(txtChartOutR, txtChartOutG, txtChartOutB, cmbChartOutThick, !chkChartOutNone.IsChecked.GetValueOrDefault());
+            SetRgbEnabled(txtTAOutR, txtTAOutG, txtTAOutB, cmbTAOutThick, !chkTAOutNone.IsChecked.GetValueOrDefault());
 
             // 16進数指定欄
             if (txtShaftFillHex != null) txtShaftFillHex.IsEnabled = !chkShaftFillNone.IsChecked.GetValueOrDefault();
