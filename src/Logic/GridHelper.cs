@@ -52,10 +52,10 @@ namespace WelbeLix.VSTO.Logic
                 ? Math.Max(OtsuThreshold(gapsForThreshold), minSeparation)
                 : minSeparation;
 
-            var sortedFlags = new int[paired.Count];
+            var clusterIds = new int[paired.Count];
             int cluster = 0;
 
-            sortedFlags[paired[0].Index] = 0;
+            clusterIds[paired[0].Index] = 0;
             for (int i = 0; i < gaps.Length; i++)
             {
                 // A gap equal to the threshold stays in the same cluster; only a strictly larger
@@ -63,10 +63,10 @@ namespace WelbeLix.VSTO.Logic
                 if (gaps[i] > threshold)
                     cluster++;
                 // Cluster IDs rise with the value, so ID 0 is always the smallest top or left.
-                sortedFlags[paired[i + 1].Index] = cluster;
+                clusterIds[paired[i + 1].Index] = cluster;
             }
 
-            return sortedFlags.ToList();
+            return clusterIds.ToList();
         }
 
         private static double OtsuThreshold(double[] gaps)
@@ -78,7 +78,7 @@ namespace WelbeLix.VSTO.Logic
             double total = sorted.Sum();
             // If no cut gives a positive between-class variance, as when all gaps are equal, 0 is
             // returned and the caller's minSeparation decides.
-            double minVal = 0;
+            double bestThreshold = 0;
             double maxVar = 0;
 
             double sumB = 0;
@@ -97,11 +97,11 @@ namespace WelbeLix.VSTO.Logic
                     maxVar = betweenVar;
                     // The cut sits midway between neighbours. For gaps {1, 2, 10, 11} it is (2 +
                     // 10) / 2 = 6.
-                    minVal = (sorted[i] + sorted[i + 1]) / 2.0;
+                    bestThreshold = (sorted[i] + sorted[i + 1]) / 2.0;
                 }
             }
 
-            return minVal;
+            return bestThreshold;
         }
 
         /// <summary>

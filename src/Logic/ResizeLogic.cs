@@ -37,7 +37,7 @@ namespace WelbeLix.VSTO.Logic
             Shape basisShape = AppState.Instance.GetBasisShape(shapes);
             if (basisShape == null) return;
 
-            double basisRight = GeometryHelper.GetVisualBounds(basisShape).Left;
+            double basisLeft = GeometryHelper.GetVisualBounds(basisShape).Left;
 
             // 他の図形の左辺を基準図形の左辺に合わせる
             for (int i = 1; i <= shapes.Count; i++)
@@ -49,7 +49,7 @@ namespace WelbeLix.VSTO.Logic
                     if (IsSameShape(shape, basisShape)) continue;
 
                     double fixedRight = GeometryHelper.GetVisualBounds(shape).Right;
-                    SetVisualWidth(shape, basisRight, fixedRight);
+                    SetVisualWidth(shape, basisLeft, fixedRight);
                 }
                 finally
                 {
@@ -85,7 +85,7 @@ namespace WelbeLix.VSTO.Logic
             Shape basisShape = AppState.Instance.GetBasisShape(shapes);
             if (basisShape == null) return;
 
-            double basisLeft = GeometryHelper.GetVisualBounds(basisShape).Right;
+            double basisRight = GeometryHelper.GetVisualBounds(basisShape).Right;
 
             // 他の図形の右辺を基準図形の右辺に合わせる
             for (int i = 1; i <= shapes.Count; i++)
@@ -96,7 +96,7 @@ namespace WelbeLix.VSTO.Logic
                     if (IsSameShape(shape, basisShape)) continue;
 
                     double fixedLeft = GeometryHelper.GetVisualBounds(shape).Left;
-                    SetVisualWidth(shape, fixedLeft, basisLeft);
+                    SetVisualWidth(shape, fixedLeft, basisRight);
                 }
                 finally
                 {
@@ -128,7 +128,7 @@ namespace WelbeLix.VSTO.Logic
             Shape basisShape = AppState.Instance.GetBasisShape(shapes);
             if (basisShape == null) return;
 
-            double basisBottom = GeometryHelper.GetVisualBounds(basisShape).Top;
+            double basisTop = GeometryHelper.GetVisualBounds(basisShape).Top;
 
             // 他の図形の上辺を基準図形の上辺に合わせる
             for (int i = 1; i <= shapes.Count; i++)
@@ -139,7 +139,7 @@ namespace WelbeLix.VSTO.Logic
                     if (IsSameShape(shape, basisShape)) continue;
 
                     double fixedBottom = GeometryHelper.GetVisualBounds(shape).Bottom;
-                    SetVisualHeight(shape, basisBottom, fixedBottom);
+                    SetVisualHeight(shape, basisTop, fixedBottom);
                 }
                 finally
                 {
@@ -173,7 +173,7 @@ namespace WelbeLix.VSTO.Logic
             Shape basisShape = AppState.Instance.GetBasisShape(shapes);
             if (basisShape == null) return;
 
-            double basisTop = GeometryHelper.GetVisualBounds(basisShape).Bottom;
+            double basisBottom = GeometryHelper.GetVisualBounds(basisShape).Bottom;
 
             // 他の図形の下辺を基準図形の下辺に合わせる
             for (int i = 1; i <= shapes.Count; i++)
@@ -184,7 +184,7 @@ namespace WelbeLix.VSTO.Logic
                     if (IsSameShape(shape, basisShape)) continue;
 
                     double fixedTop = GeometryHelper.GetVisualBounds(shape).Top;
-                    SetVisualHeight(shape, fixedTop, basisTop);
+                    SetVisualHeight(shape, fixedTop, basisBottom);
                 }
                 finally
                 {
@@ -281,8 +281,8 @@ namespace WelbeLix.VSTO.Logic
             {
                 Shape shape = shapes[1];
                 double top = Globals.ThisAddIn.Application.ActivePresentation.PageSetup.SlideHeight - SettingsManager.ActiveBodyRange.Bottom_px;
-                double fixedbottom = GeometryHelper.GetVisualBounds(shape).Bottom;
-                SetVisualHeight(shape, top, fixedbottom);
+                double fixedBottom = GeometryHelper.GetVisualBounds(shape).Bottom;
+                SetVisualHeight(shape, top, fixedBottom);
                 return;
             }
 
@@ -290,7 +290,7 @@ namespace WelbeLix.VSTO.Logic
             Shape basisShape = AppState.Instance.GetBasisShape(shapes);
             if (basisShape == null) return;
 
-            double basisbottom = GeometryHelper.GetVisualBounds(basisShape).Bottom;
+            double basisBottom = GeometryHelper.GetVisualBounds(basisShape).Bottom;
 
             // 他の図形の上辺を基準図形の下辺に合わせる
             for (int i = 1; i <= shapes.Count; i++)
@@ -298,8 +298,8 @@ namespace WelbeLix.VSTO.Logic
                 Shape shape = shapes[i];
                 if (IsSameShape(shape, basisShape)) continue;
 
-                double fixedtop = GeometryHelper.GetVisualBounds(shape).Bottom;
-                SetVisualHeight(shape, basisbottom, fixedtop);
+                double fixedBottom = GeometryHelper.GetVisualBounds(shape).Bottom;
+                SetVisualHeight(shape, basisBottom, fixedBottom);
             }
         }
         /// <summary>
@@ -315,9 +315,9 @@ namespace WelbeLix.VSTO.Logic
             if (shapes.Count == 1)
             {
                 Shape shape = shapes[1];
-                double top = SettingsManager.ActiveBodyRange.Top_px;
-                double fixedbottom = GeometryHelper.GetVisualBounds(shape).Top;
-                SetVisualHeight(shape, fixedbottom, top);
+                double bottom = SettingsManager.ActiveBodyRange.Top_px;
+                double fixedTop = GeometryHelper.GetVisualBounds(shape).Top;
+                SetVisualHeight(shape, fixedTop, bottom);
                 return;
             }
 
@@ -325,7 +325,7 @@ namespace WelbeLix.VSTO.Logic
             Shape basisShape = AppState.Instance.GetBasisShape(shapes);
             if (basisShape == null) return;
 
-            double basisbottom = GeometryHelper.GetVisualBounds(basisShape).Top;
+            double basisTop = GeometryHelper.GetVisualBounds(basisShape).Top;
 
             // 他の図形の下辺を基準図形の上辺に合わせる
             for (int i = 1; i <= shapes.Count; i++)
@@ -333,8 +333,8 @@ namespace WelbeLix.VSTO.Logic
                 Shape shape = shapes[i];
                 if (IsSameShape(shape, basisShape)) continue;
 
-                double fixedtop = GeometryHelper.GetVisualBounds(shape).Top;
-                SetVisualHeight(shape, fixedtop, basisbottom);
+                double fixedTop = GeometryHelper.GetVisualBounds(shape).Top;
+                SetVisualHeight(shape, fixedTop, basisTop);
             }
         }
 

@@ -59,17 +59,17 @@ namespace WelbeLix.VSTO.Logic
                 Marshal.ReleaseComObject(s);
             }
 
-            int gridCellCount = grid.Count;
+            int gridRowCount = grid.Count;
             int maxCols = grid.Max(r => r.Count);
             // Counts empty slots in a rectangle as wide as the widest row. For example, 3 rows
             // with 3, 2 and 3 shapes give 3×3 − 8 = 1.
-            int unassignedCells = gridCellCount * maxCols - grid.Sum(r => r.Count(s => s != null));
+            int unassignedCells = gridRowCount * maxCols - grid.Sum(r => r.Count(s => s != null));
 
             var messages = new List<string>();
             if (overlapSkipped > 0)
                 messages.Add($"・同じグリッド位置に重なっているオブジェクトが {overlapSkipped} 個あり、一部のテキストが正しく転写されていない可能性があります");
             if (unassignedCells > 0)
-                messages.Add($"・{gridCellCount}行×{maxCols}列のグリッドに対してオブジェクトが {list.Count} 個しかなく、{unassignedCells} 箇所のExcelデータは転写されませんでした");
+                messages.Add($"・{gridRowCount}行×{maxCols}列のグリッドに対してオブジェクトが {list.Count} 個しかなく、{unassignedCells} 箇所のExcelデータは転写されませんでした");
 
             if (messages.Count > 0)
                 MessageBox.Show(string.Join("\n", messages), "Excel → PowerPoint", MessageBoxButton.OK, MessageBoxImage.Warning);

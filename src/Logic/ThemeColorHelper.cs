@@ -95,11 +95,11 @@ namespace WelbeLix.VSTO.Logic
                 var colorScheme = presentation.SlideMaster.Theme.ThemeColorScheme;
                 
                 // 背景1, 文字1, アクセント1 を取得して署名にする
-                int bg1 = colorScheme.Colors(Microsoft.Office.Core.MsoThemeColorSchemeIndex.msoThemeDark1).RGB;
-                int txt1 = colorScheme.Colors(Microsoft.Office.Core.MsoThemeColorSchemeIndex.msoThemeLight1).RGB;
-                int acc1 = colorScheme.Colors(Microsoft.Office.Core.MsoThemeColorSchemeIndex.msoThemeAccent1).RGB;
+                int dark1 = colorScheme.Colors(Microsoft.Office.Core.MsoThemeColorSchemeIndex.msoThemeDark1).RGB;
+                int light1 = colorScheme.Colors(Microsoft.Office.Core.MsoThemeColorSchemeIndex.msoThemeLight1).RGB;
+                int accent1 = colorScheme.Colors(Microsoft.Office.Core.MsoThemeColorSchemeIndex.msoThemeAccent1).RGB;
 
-                return $"{bg1}_{txt1}_{acc1}";
+                return $"{dark1}_{light1}_{accent1}";
             }
             catch
             {

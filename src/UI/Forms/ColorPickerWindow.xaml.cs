@@ -56,15 +56,15 @@ namespace WelbeLix.VSTO.UI.Forms
         public void SetExistingColors(IEnumerable<int> oleColors)
         {
             ExistingColors.Clear();
-            foreach (int komp in oleColors)
+            foreach (int oleColor in oleColors)
             {
                 // OLE colours store red in the low byte, so the translator is needed rather than
                 // reading the int as RGB.
-                DrawingColor dc = DrawingColorTranslator.FromOle(komp);
+                DrawingColor dc = DrawingColorTranslator.FromOle(oleColor);
                 ExistingColors.Add(new CustomColorItem
                 {
                     Color = MediaColor.FromRgb(dc.R, dc.G, dc.B),
-                    OleColor = komp
+                    OleColor = oleColor
                 });
             }
         }
