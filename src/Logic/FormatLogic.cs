@@ -34,7 +34,7 @@ namespace WelbeLix.VSTO.Logic
             MarginEntry pattern = SettingsManager.ActiveMargin;
             
             // センチメートル→ポイント変換
-            float cmToPtMargin = 28.3465f;
+            float cmToPtMargin = SettingsManager.PointsPerCm;
             float margin_left = pattern.Left * cmToPtMargin;
             float margin_right = pattern.Right * cmToPtMargin;
             float margin_top = pattern.Top * cmToPtMargin;

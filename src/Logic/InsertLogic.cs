@@ -57,8 +57,8 @@ namespace WelbeLix.VSTO.Logic
             float bodyTop = SettingsManager.ActiveBodyRange.Top_px;
             float bodyBottom = slideHeight - SettingsManager.ActiveBodyRange.Bottom_px;
             
-            float width = (float)settings.Width;
-            float height = (float)settings.Height;
+            float width = settings.Width;
+            float height = settings.Height;
 
             // With the fixed flag set the stored offset is used as is; otherwise the shape is
             // aligned inside the body range by mode.
@@ -88,7 +88,7 @@ namespace WelbeLix.VSTO.Logic
 
             // Margins are stored in centimetres; one centimetre is 72 / 2.54 ≈ 28.3465 points.
             // Example: 0.25 cm gives about 7.09 pt.
-            const float FACTOR = 28.3465f; // CM to point conversion
+            const float FACTOR = SettingsManager.PointsPerCm; // CM to point conversion
             // This value is overwritten by the next line; only the converted margin takes effect.
             tf.MarginLeft = settings.Margin_Left;
             tf.MarginLeft = settings.Margin_Left * FACTOR;
@@ -144,7 +144,7 @@ namespace WelbeLix.VSTO.Logic
             float cellWidth = (totalWidth - (gap_cols * (cols - 1))) / cols;
 
             // Header (Shaft)
-            float shaftHeight = (float)shaftSettings.Height;
+            float shaftHeight = shaftSettings.Height;
             float gapHeader = 5f;
 
             // Content cells
@@ -174,7 +174,7 @@ namespace WelbeLix.VSTO.Logic
 
             // 2. Create Text Labels
             float contentTop = bodyTop + shaftHeight + gapHeader;
-            const float cmToPointsChart = 28.3465f;
+            const float cmToPointsChart = SettingsManager.PointsPerCm;
 
             for (int r = 0; r < rows; r++)
             {
@@ -190,10 +190,10 @@ namespace WelbeLix.VSTO.Logic
                     tf.TextRange.Font.Name = chartSettings.TextLabel_Font_Name;
                     tf.TextRange.Font.Size = chartSettings.TextLabel_Font_Size;
                     tf.TextRange.Font.Color.RGB = ToBgr(chartSettings.TextLabel_Font_Color_R, chartSettings.TextLabel_Font_Color_G, chartSettings.TextLabel_Font_Color_B);
-                    tf.MarginLeft = (float)chartSettings.TextLabel_Margin_Left * cmToPointsChart;
-                    tf.MarginRight = (float)chartSettings.TextLabel_Margin_Right * cmToPointsChart;
-                    tf.MarginTop = (float)chartSettings.TextLabel_Margin_Top * cmToPointsChart;
-                    tf.MarginBottom = (float)chartSettings.TextLabel_Margin_Bottom * cmToPointsChart;
+                    tf.MarginLeft = chartSettings.TextLabel_Margin_Left * cmToPointsChart;
+                    tf.MarginRight = chartSettings.TextLabel_Margin_Right * cmToPointsChart;
+                    tf.MarginTop = chartSettings.TextLabel_Margin_Top * cmToPointsChart;
+                    tf.MarginBottom = chartSettings.TextLabel_Margin_Bottom * cmToPointsChart;
 
                     // Visibility is set first and then read back, so colour and weight are applied
                     // only to visible fill and outline.
@@ -260,7 +260,7 @@ namespace WelbeLix.VSTO.Logic
             float bodyTop = SettingsManager.ActiveBodyRange.Top_px;
             float bodyBottom = slideHeight - SettingsManager.ActiveBodyRange.Bottom_px;
 
-            float width = (float)settings.Width;
+            float width = settings.Width;
             float height = 0f;
             
             float left = CalculatePosition(settings.DisplayPosition_Left_Flag, settings.DisplayPosition_Left,
@@ -287,8 +287,8 @@ namespace WelbeLix.VSTO.Logic
             float slideWidth = presentation.PageSetup.SlideWidth;
             float slideHeight = presentation.PageSetup.SlideHeight;
 
-            float width = (float)settings.Width;
-            float height = (float)settings.Height;
+            float width = settings.Width;
+            float height = settings.Height;
             float left = 0, top = 0;
 
             // Corners are checked in this order and the first set flag wins; with none set, the
@@ -341,8 +341,8 @@ namespace WelbeLix.VSTO.Logic
             float bodyTop = SettingsManager.ActiveBodyRange.Top_px;
             float bodyBottom = slideHeight - SettingsManager.ActiveBodyRange.Bottom_px;
 
-            float width = (float)settings.Width;
-            float height = (float)settings.Height;
+            float width = settings.Width;
+            float height = settings.Height;
 
             float left = CalculatePosition(settings.DisplayPosition_Left_Flag, settings.DisplayPosition_Left,
                                            settings.DisplayPosition_Body_Horizontal, bodyLeft, bodyRight, width);
@@ -356,7 +356,7 @@ namespace WelbeLix.VSTO.Logic
             tf.TextRange.Font.Size = settings.Font_Size;
             tf.TextRange.Font.Color.RGB = ToBgr(settings.Font_Color_R, settings.Font_Color_G, settings.Font_Color_B);
 
-            const float TakeAwayFactor = 28.3465f;
+            const float TakeAwayFactor = SettingsManager.PointsPerCm;
             tf.MarginLeft = settings.Margin_Left * TakeAwayFactor;
             tf.MarginRight = settings.Margin_Right * TakeAwayFactor;
             tf.MarginTop = settings.Margin_Top * TakeAwayFactor;
@@ -389,7 +389,7 @@ namespace WelbeLix.VSTO.Logic
             var settings = SettingsManager.Instance.HarveyBall;
             var slide = ActiveSlide;
 
-            float diameter = (float)settings.Diameter;
+            float diameter = settings.Diameter;
             float left = (Globals.ThisAddIn.Application.ActivePresentation.PageSetup.SlideWidth - diameter) / 2f;
             float top = (Globals.ThisAddIn.Application.ActivePresentation.PageSetup.SlideHeight - diameter) / 2f;
 

@@ -45,7 +45,7 @@ namespace WelbeLix.VSTO.UI.Forms
         /// divided by this on load and multiplied by it on save. For example, 2.0 cm is stored as
         /// about 56.69 pt, and 56.69 pt shows as "2".
         /// </summary>
-        private float PointsPerCm = 28.3465f;
+        private float PointsPerCm = SettingsManager.PointsPerCm;
 
         public SettingsWindow()
         {
@@ -1612,8 +1612,8 @@ namespace WelbeLix.VSTO.UI.Forms
                         // 表示中のスライドが取得できない場合は例外となり "-" 表示になる
                         _ = app.ActivePresentation.Slides[app.ActiveWindow.View.Slide.SlideNumber];
                         
-                        float slideW = (float)app.ActivePresentation.PageSetup.SlideWidth;
-                        float slideH = (float)app.ActivePresentation.PageSetup.SlideHeight;
+                        float slideW = app.ActivePresentation.PageSetup.SlideWidth;
+                        float slideH = app.ActivePresentation.PageSetup.SlideHeight;
 
                         // The extremes start at MaxValue/MinValue so the first shape always
                         // replaces them. The result is the bounding box of all selected shapes.
