@@ -52,11 +52,11 @@ public static class DeckHost
         {
             string text = line.Trim();
             bool selected = text.StartsWith("*");
-            string[] f = text.TrimStart('*').Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-            float[] n = f.Skip(1).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            Shape shape = shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, n[0], n[1], n[2], n[3]);
-            shape.Name = f[0];
-            if (n.Length > 4) shape.Rotation = n[4];
+            string[] fields = text.TrimStart('*').Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            float[] numbers = fields.Skip(1).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            Shape shape = shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, numbers[0], numbers[1], numbers[2], numbers[3]);
+            shape.Name = fields[0];
+            if (numbers.Length > 4) shape.Rotation = numbers[4];
             if (selected) shape.Select(MsoTriState.msoFalse);
         }
         return app;

@@ -38,7 +38,7 @@ public class InsertTests
         session.Use("InsertNewDashedLine");
         Shape line = Inserted(session);
         Session.Near(new[] { Cm, (BodyTop + BodyBottom) / 2, 5 * Cm }, line.Left, line.Top, line.Width);
-        Assert.Equal((MsoLineDashStyle)4, line.Line.DashStyle);
+        Assert.Equal(MsoLineDashStyle.msoLineDash, line.Line.DashStyle);
 
         session.Use("InsertTakeAway");
         Shape takeAway = Inserted(session);

@@ -58,10 +58,8 @@ public sealed class Session : IRibbonUI
         for (int i = 0; i < expected.Length; i++) Assert.Equal(expected[i], actual[i], 3);
     }
 
-    /// <summary>Left and top of the box that the turned shape covers, worked out here.</summary>
+    /// <summary>Left of the box that the turned shape covers, worked out here.</summary>
     public static double VisualLeft(Shape s) => s.Left + s.Width / 2 - Half(s.Width, s.Height, s.Rotation);
-
-    public static double VisualTop(Shape s) => s.Top + s.Height / 2 - Half(s.Height, s.Width, s.Rotation);
 
     private static double Half(double along, double across, double degrees)
     {
