@@ -433,8 +433,8 @@ namespace WelbeLix.VSTO.Logic
                         var range = Selection.TextRange2;
                         if (range[-1, -1].Count > 0)
                         {
-                            var frange = range[1, -1].ParagraphFormat;
-                            SaveBulletSettings(frange, bullet);
+                            var paragraphFormat = range[1, -1].ParagraphFormat;
+                            SaveBulletSettings(paragraphFormat, bullet);
                             System.Windows.MessageBox.Show($"第{index}インデントのビュレット情報として記録しました");
                         }
                     }
@@ -446,8 +446,8 @@ namespace WelbeLix.VSTO.Logic
                             var range = Selection.ShapeRange[1].TextFrame2.TextRange;
                             if (range[-1, -1].Count > 0)
                             {
-                                var frange = range[1, -1].ParagraphFormat;
-                                SaveBulletSettings(frange, bullet);
+                                var paragraphFormat = range[1, -1].ParagraphFormat;
+                                SaveBulletSettings(paragraphFormat, bullet);
                                 System.Windows.MessageBox.Show($"第{index}インデントのビュレット情報として記録しました");
                             }
                         }
@@ -471,8 +471,8 @@ namespace WelbeLix.VSTO.Logic
                     {
                         // The whole selection gets one slot's format, including its indent level,
                         // so every selected paragraph moves to that level.
-                        var pFrmat = Selection.TextRange2.ParagraphFormat;
-                        LoadBulletSettings(pFrmat, bullet);
+                        var paragraphFormat = Selection.TextRange2.ParagraphFormat;
+                        LoadBulletSettings(paragraphFormat, bullet);
                     }
                     else if (Selection.Type == PpSelectionType.ppSelectionShapes)
                     {
@@ -484,8 +484,8 @@ namespace WelbeLix.VSTO.Logic
                             {
                                 if (shp.HasTextFrame == MsoTriState.msoTrue)
                                 {
-                                    var pFrmat = shp.TextFrame2.TextRange.ParagraphFormat;
-                                    LoadBulletSettings(pFrmat, bullet);
+                                    var paragraphFormat = shp.TextFrame2.TextRange.ParagraphFormat;
+                                    LoadBulletSettings(paragraphFormat, bullet);
                                 }
                             }
                             catch { }

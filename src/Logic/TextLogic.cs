@@ -316,16 +316,16 @@ namespace WelbeLix.VSTO.Logic
                     if (s.HasTextFrame == MsoTriState.msoTrue && s.TextFrame.HasText == MsoTriState.msoTrue)
                     {
                         TextRange textRange = s.TextFrame.TextRange;
-                        MsoTriState mTC = matchCase ? MsoTriState.msoTrue : MsoTriState.msoFalse;
+                        MsoTriState matchCaseState = matchCase ? MsoTriState.msoTrue : MsoTriState.msoFalse;
                         int startPos = 0;
-                        TextRange tr = textRange.Replace(findText, replaceText, startPos, mTC, MsoTriState.msoFalse);
+                        TextRange tr = textRange.Replace(findText, replaceText, startPos, matchCaseState, MsoTriState.msoFalse);
                         while (tr != null)
                         {
                             // Starts the next search at the end of the replaced run. This stops a
                             // replacement that contains findText from being matched again at the
                             // same place.
                             startPos = tr.Start + tr.Length - 1;
-                            tr = textRange.Replace(findText, replaceText, startPos, mTC, MsoTriState.msoFalse);
+                            tr = textRange.Replace(findText, replaceText, startPos, matchCaseState, MsoTriState.msoFalse);
                         }
                     }
                 }
